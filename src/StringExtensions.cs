@@ -6,7 +6,7 @@ namespace act2arena
 {
     public static class StringExtensions
     {
-        public static int CompareKopie(this string stringone, string stringtwo)
+        public static int CompareTalmerel(this string stringone, string stringtwo)
         {
             int same = 0;
             List<char> mutli = new List<char>();
