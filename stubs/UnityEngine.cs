@@ -34,7 +34,9 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)(Object)((GameObject)(Object)original).Clone(parent);
+            GameObject copy = ((GameObject)(Object)original).Clone(parent);
+            copy.name += "(Clone)";
+            return (T)(Object)copy;
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -150,7 +152,7 @@ namespace UnityEngine
 
         public GameObject Clone(Transform parent)
         {
-            GameObject copy = new GameObject(name + "(Clone)") { layer = layer, activeSelf = activeSelf };
+            GameObject copy = new GameObject(name) { layer = layer, activeSelf = activeSelf };
             copy.transform.position = transform.position;
             copy.transform.localScale = transform.localScale;
             foreach (Component component in components.Where(c => !(c is Transform)))

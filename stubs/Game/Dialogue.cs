@@ -95,7 +95,7 @@ namespace GBC
         {
             hidden = false;
             text.SetText(message, true);
-            Console.WriteLine("[textbox] " + message);
+            Console.WriteLine("[textbox] " + (speaker != null ? speaker.characterId + ": " : "") + message);
             if (prompt != null)
             {
                 Console.WriteLine("[prompt] 0: " + prompt.option0 + "  1: " + prompt.option1);
