@@ -11,9 +11,7 @@ namespace act2arena
             int same = 0;
             List<char> mutli = new List<char>();
 
-            // CompareTo is culture-sensitive; when stringone does not sort after stringtwo, the
-            // result is 0. A null stringtwo passes this check, then throws in the loop.
-            if (stringone.CompareTo(stringtwo) > 0)
+            // Every pair of strings is scored. A null stringtwo throws in the loop.
             {
                 foreach (var character in stringone)
                 {
