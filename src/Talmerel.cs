@@ -77,10 +77,10 @@ namespace act2arena
                 Log.LogInfo(health);
                 Log.LogInfo(attack);
                 Log.LogInfo("3");
-                // A known card is taken from the loaded data by name. Unknown names get a bare
-                // CardInfo with only the name set. Either way the parsed stats are written onto
-                // that object.
-                CardInfo realcard = ScriptableObjectLoader<CardInfo>.AllData.Find(info => info.name == Name);
+                // A known card is copied from the loaded data by name, so the data keeps its own
+                // stats. Unknown names get a bare CardInfo with only the name set. Either way the
+                // parsed stats are written onto that object.
+                CardInfo realcard = ScriptableObjectLoader<CardInfo>.AllData.Exists(info => info.name == Name) ? CardLoader.GetCardByName(Name) : null;
                 Log.LogInfo("4");
                 if (realcard == null)
                 {
@@ -211,12 +211,11 @@ namespace act2arena
 
 
         /// <summary>
-        /// Values above max become max - 1, while a value equal to max is returned unchanged. For
-        /// example, Clamp(7, 5) is 4 and Clamp(5, 5) is 5.
+        /// Values at or above max become max - 1. For example, Clamp(7, 5) and Clamp(5, 5) are 4.
         /// </summary>
         public static int Clamp(int value, int max)
         {
-            if (value > max)
+            if (value >= max)
             {
                 return (max - 1);
             }
