@@ -69,12 +69,13 @@ static class Game
         return slot.Card;
     }
 
-    /// <summary>Runs a sequence as the game would, on the loader's object, until nothing is left to run.</summary>
+    /// <summary>Runs a sequence as the game would, on the loader's object, until nothing is left to run; returns what it printed.</summary>
     public static string Play(IEnumerator sequence, int maxFrames = 20000)
     {
+        int start = Output.ToString().Length;
         Loader.StartCoroutine(sequence);
         Engine.Run(maxFrames);
-        return Output.ToString();
+        return Output.ToString().Substring(start);
     }
 
     public static void RunUntil(Func<bool> condition)
