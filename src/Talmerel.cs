@@ -791,8 +791,9 @@ namespace act2arena
             }
 
             /// <summary>
-            /// The second patch on StartNewPhaseSequence is the player's card-building step. Both
-            /// postfixes run in the order Harmony applies them.
+            /// The second patch on StartNewPhaseSequence is the player's card-building step. It runs
+            /// the first patch's sequence before its own, so both postfixes run in the order Harmony
+            /// applies them.
             /// </summary>
             [HarmonyPatch(typeof(TelegrapherBossOpponent), "StartNewPhaseSequence")]
             public class nopixelgollytopixel8
@@ -801,6 +802,7 @@ namespace act2arena
                 {
                     if (SaveManager.saveFile.IsPart2)
                     {
+                        yield return enumerator;
                         yield return new WaitForSeconds(0.1f);
 						__instance.SetLoopTrack(true, 2f);
 						yield return Singleton<DialogueHandler>.Instance.PlayDialogueEvent("TelegrapherSendCard1", 
@@ -1736,7 +1738,7 @@ namespace act2arena
 				{
 					if (SaveManager.saveFile.IsPart2)
 					{
-						DialogueSpeaker speaker = Singleton<InBattleDialogueSpeakers>.Instance.GetSpeaker(DialogueSpeaker.Character.Fingers);
+						speaker = Singleton<InBattleDialogueSpeakers>.Instance.GetSpeaker(DialogueSpeaker.Character.Fingers);
 						yield return Singleton<DialogueHandler>.Instance.PlayDialogueEvent(__instance.PreIntroDialogueId, TextBox.Style.Tech, speaker, null, TextBox.ScreenPosition.Middle, true);
 						yield return new WaitForSeconds(0.1f);
 						Singleton<PixelBoardSpriteSetter>.Instance.SetSpritesForTheme(PixelBoardSpriteSetter.BoardTheme.Future);
