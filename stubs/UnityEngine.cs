@@ -214,8 +214,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public byte[] data;
-
         public Texture2D(int width, int height)
         {
             this.width = width;
@@ -229,7 +227,6 @@ namespace UnityEngine
             {
                 return false;
             }
-            this.data = data;
             width = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
             height = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
             return true;
@@ -239,11 +236,10 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture;
-        public Rect rect;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite { texture = texture };
         }
     }
 

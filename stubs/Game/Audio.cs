@@ -14,9 +14,9 @@ namespace DiskCardGame
         {
             public enum Variation { None, Small }
 
-            public Variation variation;
-
-            public Pitch(Variation variation) => this.variation = variation;
+            public Pitch(Variation variation)
+            {
+            }
         }
 
         public class Repetition

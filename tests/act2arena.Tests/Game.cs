@@ -78,6 +78,14 @@ static class Game
         return Output.ToString().Substring(start);
     }
 
+    public static IEnumerator All(params IEnumerator[] sequences)
+    {
+        foreach (IEnumerator sequence in sequences)
+        {
+            yield return sequence;
+        }
+    }
+
     public static void RunUntil(Func<bool> condition)
     {
         for (int i = 0; i < 20000 && !condition(); i++)

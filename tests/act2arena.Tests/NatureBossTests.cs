@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Linq;
 using DiskCardGame;
 using GBC;
@@ -7,14 +6,6 @@ using Xunit;
 
 public class NatureBossTests
 {
-    static IEnumerator All(params IEnumerator[] sequences)
-    {
-        foreach (IEnumerator sequence in sequences)
-        {
-            yield return sequence;
-        }
-    }
-
     static PlayerHand Hand => Singleton<PlayerHand>.Instance;
 
     [Fact]
@@ -22,7 +13,7 @@ public class NatureBossTests
     {
         ProspectorBossOpponent boss = Game.Battle<ProspectorBossOpponent>(Opponent.Type.ProspectorBoss);
         Part1BossOpponent part1 = new GameObject("Part1Boss").AddComponent<Part1BossOpponent>();
-        Game.Play(All(boss.LifeLostSequence(), boss.OutroSequence(), boss.GrizzlyGlitchSequence(), part1.IntroSequence(null)));
+        Game.Play(Game.All(boss.LifeLostSequence(), boss.OutroSequence(), boss.GrizzlyGlitchSequence(), part1.IntroSequence(null)));
         string output = Game.Output.ToString();
         Assert.Contains("[scales] shake", output);
         Assert.Equal(2, Singleton<PixelBossSkull>.Instance.lives);
@@ -36,7 +27,7 @@ public class NatureBossTests
         SaveManager.saveFile.IsPart2 = false;
         FishHookGrab hook = boss.InstantiateBossBehaviour<FishHookGrab>();
         hook.SetHookTargetSlot(Game.PlayerSlot(0));
-        Game.Play(All(boss.LifeLostSequence(), boss.IntroSequence(null), boss.InstantiateBossBehaviour<PickAxeSlam>().Initialize()));
+        Game.Play(Game.All(boss.LifeLostSequence(), boss.IntroSequence(null), boss.InstantiateBossBehaviour<PickAxeSlam>().Initialize()));
         string output = Game.Output.ToString();
         Assert.Contains("[original] FishHookGrab.SetHookTargetSlot", output);
         Assert.Contains("[original] Part1BossOpponent.LifeLostSequence", output);
@@ -49,7 +40,7 @@ public class NatureBossTests
     public void TrapperTraderIntroPlaysItsDialogueLoopsAndSound()
     {
         TrapperTraderBossOpponent boss = Game.Battle<TrapperTraderBossOpponent>(Opponent.Type.TrapperTraderBoss);
-        string output = Game.Play(All(boss.IntroSequence(null), boss.InstantiateBossBehaviour<TradeCardsForPelts>().Initialize()));
+        string output = Game.Play(Game.All(boss.IntroSequence(null), boss.InstantiateBossBehaviour<TradeCardsForPelts>().Initialize()));
         Assert.Matches("(?s)boss_trappertrader_ambient.*TrapperTraderPreIntro.*boss_trappertrader_base.*TrapperTraderIntro.*trapper_knives_enter", output);
         Assert.DoesNotContain("[original]", output);
     }
@@ -120,7 +111,7 @@ public class NatureBossTests
         Game.Place("Wolf", Game.PlayerSlot(2));
         Game.Play(boss.QueueCard(CardLoader.GetCardByName("Bat"), Game.OpponentSlot(1)));
 
-        output = Game.Play(All(boss.StartNewPhaseSequence(), boss.pickAxeSlam.CleanUp()));
+        output = Game.Play(Game.All(boss.StartNewPhaseSequence(), boss.pickAxeSlam.CleanUp()));
         Assert.Equal(new[] { "GoldNugget", null, "GoldNugget", null }, Enumerable.Range(0, 4).Select(i => Game.PlayerSlot(i).Card?.Info.name));
         Assert.Empty(boss.Queue);
         Assert.Equal("ProspectorBossP2", boss.Blueprint.name);
@@ -133,7 +124,7 @@ public class NatureBossTests
     {
         ProspectorBossOpponent boss = Game.Battle<ProspectorBossOpponent>(Opponent.Type.ProspectorBoss);
         ProspectorBattleSequencer sequencer = Game.Sequencer<ProspectorBattleSequencer>();
-        string output = Game.Play(All(boss.StrikeGoldSequence(), sequencer.OnSlotTargetedForAttack(Game.PlayerSlot(0), null), sequencer.OnOtherCardDie(null, null, true, null)));
+        string output = Game.Play(Game.All(boss.StrikeGoldSequence(), sequencer.OnSlotTargetedForAttack(Game.PlayerSlot(0), null), sequencer.OnOtherCardDie(null, null, true, null)));
         Assert.Matches("(?s)N-... NO GOLD\\?.*THAR'S GOLD IN THEM CARDS!.*ProspectorMuleKilled", output);
         Assert.True(sequencer.bloodhoundMessageShown && sequencer.muleMessageShown);
         Assert.DoesNotContain("[original]", output);
@@ -151,7 +142,7 @@ public class NatureBossTests
         PlayableCard bat = Game.Place("Bat", Game.OpponentSlot(1));
         PixelCardAnimationController Anim(PlayableCard card) => (PixelCardAnimationController)card.Anim;
 
-        Game.Play(All(hook.Initialize(), hook.AimHook(Game.PlayerSlot(0))));
+        Game.Play(Game.All(hook.Initialize(), hook.AimHook(Game.PlayerSlot(0))));
         Assert.True(hook.AimingHook && Anim(stoat).markedForSacrifice);
         hook.SetHookTargetSlot(Game.PlayerSlot(1));
         Assert.Same(wolf, hook.hookTargetCard);
@@ -166,7 +157,7 @@ public class NatureBossTests
         Assert.Contains("[dialogue] TeachFishHookPull", output);
         Assert.False(ProgressionData.LearnedMechanic(MechanicsConcept.FishHook));
 
-        Game.Play(All(hook.AimHook(Game.PlayerSlot(0)), hook.PullHook()));
+        Game.Play(Game.All(hook.AimHook(Game.PlayerSlot(0)), hook.PullHook()));
         Assert.Same(stoat, Game.OpponentSlot(0).Card);
         Assert.Equal(2, hook.numGrabs);
         Assert.True(ProgressionData.LearnedMechanic(MechanicsConcept.FishHook));
@@ -181,7 +172,7 @@ public class NatureBossTests
         AnglerBossOpponent boss = Game.Battle<AnglerBossOpponent>(Opponent.Type.AnglerBoss);
         FishHookGrab hook = boss.InstantiateBossBehaviour<FishHookGrab>();
         PlayableCard stoat = Game.Place("Stoat", Game.PlayerSlot(0));
-        Game.Play(All(hook.AimHook(Game.PlayerSlot(0)), hook.CancelHook()));
+        Game.Play(Game.All(hook.AimHook(Game.PlayerSlot(0)), hook.CancelHook()));
         Assert.False(hook.AimingHook);
         Assert.Null(hook.hookTargetSlot);
         Assert.Null(hook.hookTargetCard);

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using act2arena;
@@ -11,21 +10,13 @@ using Drone = act2arena.Plugin.pixelphotographer.nopixelphotographertopixel2;
 
 public class TechBossTests
 {
-    static IEnumerator All(params IEnumerator[] sequences)
-    {
-        foreach (IEnumerator sequence in sequences)
-        {
-            yield return sequence;
-        }
-    }
-
     static List<PlayableCard> Hand => Singleton<PlayerHand>.Instance.CardsInHand;
 
     [Fact]
     public void Part3BossesSkipCleanupPlayOnlyTheDefeatLineAndGoFromIntroIntoBattle()
     {
         PhotographerBossOpponent boss = Game.Battle<PhotographerBossOpponent>(Opponent.Type.PhotographerBoss);
-        string output = Game.Play(All(boss.CleanupBossEffects(), boss.BossDefeatedSequence()));
+        string output = Game.Play(Game.All(boss.CleanupBossEffects(), boss.BossDefeatedSequence()));
         Assert.Equal("[dialogue] PhotographerDefeated", output.Trim());
         output = Game.Play(boss.IntroSequence(null));
         Assert.Matches("(?s)PhotographerPreIntro.*\\[loop\\] part3_boss_photographer.*PhotographerIntro", output);
@@ -37,7 +28,7 @@ public class TechBossTests
     {
         TelegrapherBossOpponent boss = Game.Battle<TelegrapherBossOpponent>(Opponent.Type.TelegrapherBoss);
         SaveManager.saveFile.IsPart2 = false;
-        string output = Game.Play(All(boss.IntroSequence(null), boss.StartNewPhaseSequence(), Game.Sequencer<TelegrapherBattleSequencer>().ReceiveTeleCardSequence()));
+        string output = Game.Play(Game.All(boss.IntroSequence(null), boss.StartNewPhaseSequence(), Game.Sequencer<TelegrapherBattleSequencer>().ReceiveTeleCardSequence()));
         Assert.Equal(new[] { "Part3BossOpponent.IntroSequence", "TelegrapherBossOpponent.StartNewPhaseSequence", "TelegrapherBattleSequencer.ReceiveTeleCardSequence" },
             output.Trim().Split('\n').Select(l => l.Replace("[original] ", "")));
     }
@@ -181,7 +172,7 @@ public class TechBossTests
         Assert.Matches("(?s)CanvasChooseRule1.*Fingers: Choose the trigger.*canvas layer 1.*Fingers: When A CARD DIES THE CARD GAINS 1 POWER.*CanvasChooseRule2", output);
 
         boss.NumLives = 1;
-        Assert.DoesNotContain("[dialogue]", Game.Play(All(sequencer.OnUpkeep(true), sequencer.OnUpkeep(true))));
+        Assert.DoesNotContain("[dialogue]", Game.Play(Game.All(sequencer.OnUpkeep(true), sequencer.OnUpkeep(true))));
         Assert.Contains("CanvasChooseThirdRule", Game.Play(sequencer.OnUpkeep(true)));
         Assert.DoesNotContain("[dialogue]", Game.Play(sequencer.OnUpkeep(true)));
         CompositeBattleRule third = sequencer.rulesHandler.Rules.Last();
