@@ -1067,13 +1067,13 @@ namespace act2arena
 								int statPoints = Mathf.RoundToInt((float)Mathf.Min(6, Singleton<TurnManager>.Instance.TurnNumber + 1) * 2.5f);
 								CardSlot slot = slotsToQueue[UnityEngine.Random.Range(0, slotsToQueue.Count)];
 								CardInfo cardInfo = FriendCardCreator.NextFriendToCard(statPoints);
-								// Friend cards arrive with all costs cleared.
-								cardInfo.energyCost = 0;
-								cardInfo.cost = 0;
-								cardInfo.bonesCost = 0;
-								cardInfo.gemsCost = new List<GemType>();
 								if (cardInfo != null)
 								{
+									// Friend cards arrive with all costs cleared.
+									cardInfo.energyCost = 0;
+									cardInfo.cost = 0;
+									cardInfo.bonesCost = 0;
+									cardInfo.gemsCost = new List<GemType>();
 									yield return __instance.QueueCard(cardInfo, slot, doTween, changeView, true);
 									changedBoard = true;
 									slotsToQueue.Remove(slot);

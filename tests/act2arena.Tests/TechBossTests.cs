@@ -4,6 +4,7 @@ using act2arena;
 using DiskCardGame;
 using DiskCardGame.CompositeRules;
 using GBC;
+using HarmonyLib;
 using UnityEngine;
 using Xunit;
 using Drone = act2arena.Plugin.pixelphotographer.nopixelphotographertopixel2;
@@ -101,6 +102,28 @@ public class TechBossTests
         BoardManager.RemoveCards(Singleton<BoardManager>.Instance.opponentSlots);
         Game.Play(boss.QueueNewCards(true, true));
         Assert.Equal(2, boss.Queue.Count);
+
+        // The friend card creator has no friend to give: nothing is queued and the sequence goes on.
+        var harmony = new Harmony("tests.nofriend");
+        var nextFriend = AccessTools.Method(typeof(FriendCardCreator), "NextFriendToCard");
+        harmony.Patch(nextFriend, prefix: new HarmonyMethod(typeof(TechBossTests), nameof(NoFriend)));
+        try
+        {
+            Game.Play(boss.ClearQueue());
+            output = Game.Play(boss.QueueNewCards(true, true));
+            Assert.Empty(boss.Queue);
+            Assert.DoesNotContain("[error]", output);
+        }
+        finally
+        {
+            harmony.Unpatch(nextFriend, HarmonyPatchType.Prefix, harmony.Id);
+        }
+    }
+
+    static bool NoFriend(ref CardInfo __result)
+    {
+        __result = null;
+        return false;
     }
 
     [Fact]
