@@ -1461,7 +1461,8 @@ namespace act2arena
 						yield return new WaitForSeconds(0.5f);
 						GameObject ui;
 						// The camera button is reused by name when it already exists, so later
-						// drone sequences do not add another button.
+						// drone sequences do not add another button. Its handlers are set, not
+						// added, so one press takes one snapshot for this sequencer.
 						if (!GameObject.Find("CameraSnapshotCapture"))
 						{
 							ui = UnityEngine.Object.Instantiate<GameObject>(ResourceBank.Get<GameObject>(
@@ -1480,7 +1481,7 @@ namespace act2arena
 						
                         // The alternate input on the same button restores the board to the last
                         // snapshot.
-                        altbutton.OnButtonDown += delegate(AlternateUIButton uiButton)
+                        altbutton.OnButtonDown = delegate(AlternateUIButton uiButton)
 						{
                             __instance.snapshotManager.RevertToBoardSnapshot(__instance.snapshotManager.currentSnapshot);
 						};
@@ -1490,7 +1491,7 @@ namespace act2arena
 						ui.transform.localScale = new Vector3(1f, 4f, 1f);
 						ui.GetComponentInChildren<PixelText>().SetText("Camera", false);
 						bool pressed = false;
-						button.OnButtonDown += delegate (GenericUIButton uiButton)
+						button.OnButtonDown = delegate (GenericUIButton uiButton)
 						{
 							pressed = true;
 							__instance.snapshotManager.TakeSnapshot(PhotographerSnapshotManager.SnapshotSubject.Board);
@@ -2304,7 +2305,7 @@ namespace act2arena
                         Singleton<DialogueHandler>.Instance.Playing = false;
                         // Both the transition choice and the boss choice are seeded from the day
                         // and the floor, so the same floor replays the same way on the same day.
-                        int transitionTyperandom = SeededRandom.Range(0, 3, DateTime.UtcNow.Day + completedfloors + 1);
+                        int transitionTyperandom = SeededRandom.Range(0, 4, DateTime.UtcNow.Day + completedfloors + 1);
                         switch (transitionTyperandom)
                         {
                             case 0:
@@ -2404,11 +2405,11 @@ namespace act2arena
                         // opponent gets a turn count that is fixed for a given day and floor.
                         for (int i = 0; i < SeededRandom.Range(4, 7, DateTime.UtcNow.Day + completedfloors + 1); i++)
                         {
+                            blueprint.turns.Add(new List<EncounterBlueprintData.CardBlueprint>());
                             // The seed here includes i, so each outer turn can get its own number
                             // of cards. Within one turn the bound stays constant.
                             for (int j = 0; j < SeededRandom.Range(1, 3, DateTime.UtcNow.Day + completedfloors + 1 + i); j++)
                             {
-                                blueprint.turns.Add(new List<EncounterBlueprintData.CardBlueprint>());
                                 List<EncounterBlueprintData.CardBlueprint> thisthing = blueprint.turns[i];
                                 thisthing.Add(new EncounterBlueprintData.CardBlueprint());
                                 EncounterBlueprintData.CardBlueprint thisthing2 = thisthing[j];
@@ -2503,7 +2504,7 @@ namespace act2arena
                         yield return new WaitForSeconds(0.2f);
                         Singleton<TextBox>.Instance.Hide();
                         Singleton<DialogueHandler>.Instance.Playing = false;
-                        int transitionTyperandom = SeededRandom.Range(0, 3, DateTime.UtcNow.Day + completedfloors + 1);
+                        int transitionTyperandom = SeededRandom.Range(0, 4, DateTime.UtcNow.Day + completedfloors + 1);
                         switch (transitionTyperandom)
                         {
                             case 0:
@@ -2519,7 +2520,7 @@ namespace act2arena
                                 yield return Singleton<GBC.CameraEffects>.Instance.ScannerTransitionIn();
                                 break;
                         }
-                        AudioClip loop = AudioController.Instance.Loops[SeededRandom.Range(0, AudioController.Instance.Loops.Count - 1, DateTime.UtcNow.Day + completedfloors + 1)];
+                        AudioClip loop = AudioController.Instance.Loops[SeededRandom.Range(0, AudioController.Instance.Loops.Count, DateTime.UtcNow.Day + completedfloors + 1)];
                         if (loop != null)
                         {
                             AudioController.Instance.loopSources[0].clip = loop;
