@@ -9,7 +9,7 @@ namespace act2arena
         public static int CompareTalmerel(this string stringone, string stringtwo)
         {
             int same = 0;
-            List<char> mutli = new List<char>();
+            List<char> frequent = new List<char>();
 
             // Every pair of strings is scored. A null stringtwo throws in the loop.
             {
@@ -18,13 +18,13 @@ namespace act2arena
                     // Each matching pair counts, so "bb" against "b" gives 2.
                     foreach (var character2 in stringtwo)
                     {
-                        if (character == character2 && !mutli.Contains(character))
+                        if (character == character2 && !frequent.Contains(character))
                         {
                             // A character occurring more than three times in stringone is counted
                             // once, then skipped.
                             if (stringone.ToList().FindAll(c => c == character2).Count > 3)
                             {
-                                mutli.Add(character);
+                                frequent.Add(character);
                             }
                             same++;
                         }

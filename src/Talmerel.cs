@@ -62,17 +62,17 @@ namespace act2arena
         {
             List<CardInfo> realdeck = new List<CardInfo>();
             int index = 0;
-            foreach (string FUCK in descriptions.Split(new string[] { ("Card in a deck with id ") }, StringSplitOptions.None).ToList().FindAll(s => s.Length > 2))
+            foreach (string entry in descriptions.Split(new string[] { ("Card in a deck with id ") }, StringSplitOptions.None).ToList().FindAll(s => s.Length > 2))
             {
-                Log.LogInfo(FUCK);
+                Log.LogInfo(entry);
                 index++;
                 Log.LogInfo("1");
                 // The numbering must match the position in the text, because the "{n} is " prefix
                 // is removed using the running index.
-                string Name = FUCK.Replace(index.ToString() + " is ", "").Split(new string[] { " " }, StringSplitOptions.None)[0];
+                string Name = entry.Replace(index.ToString() + " is ", "").Split(new string[] { " " }, StringSplitOptions.None)[0];
                 Log.LogInfo("2");
-                string attack = FUCK.Replace(index.ToString() + " is " + Name + " it stats are ", "").Split(new string[] { "/"}, StringSplitOptions.None)[0];
-                string health = FUCK.Replace(index.ToString() + " is " + Name + " it stats are ", "").Split(new string[] { "/" }, StringSplitOptions.None)[1]
+                string attack = entry.Replace(index.ToString() + " is " + Name + " it stats are ", "").Split(new string[] { "/"}, StringSplitOptions.None)[0];
+                string health = entry.Replace(index.ToString() + " is " + Name + " it stats are ", "").Split(new string[] { "/" }, StringSplitOptions.None)[1]
                     .Split(new string[] { " and its description is " }, StringSplitOptions.None)[0];
                 Log.LogInfo(health);
                 Log.LogInfo(attack);
@@ -815,8 +815,8 @@ namespace act2arena
 						cardInfo.mod.healthAdjustment = 1;
                         int cost = 0;
                         int power;
-                        bool costchoosne = false;
-                        while (!costchoosne)
+                        bool costchosen = false;
+                        while (!costchosen)
                         {
                             // Points left = 6 + chosen cost - the power level of the mod so far. A
                             // higher energy cost therefore buys more stat points.
@@ -831,7 +831,7 @@ namespace act2arena
                                 if (i == 0)
                                 {
                                     cardInfo.mod.energyCostAdjustment = cost;
-                                    costchoosne = true;
+                                    costchosen = true;
                                 }
                                 if (i == 1)
                                 {
@@ -848,8 +848,8 @@ namespace act2arena
                             }), true, Emotion.Neutral);
                         }
                         
-                        bool attackchoosen = false;
-                        while (!attackchoosen)
+                        bool attackchosen = false;
+                        while (!attackchosen)
                         {
                             power = 6+cost - cardInfo.mod.GetPowerLevel();
                             yield return Singleton<TextBox>.Instance.ShowUntilInput("Choose the attack." +
@@ -861,7 +861,7 @@ namespace act2arena
                             {
                                 if (i == 0)
                                 {
-                                    attackchoosen = true;
+                                    attackchosen = true;
                                 }
                                 if (i == 1)
                                 {
@@ -879,8 +879,8 @@ namespace act2arena
                             }), true, Emotion.Neutral);
                         }
 
-                        bool healthchoosen = false;
-                        while (!healthchoosen)
+                        bool healthchosen = false;
+                        while (!healthchosen)
                         {
                             power = 6 + cost - cardInfo.mod.GetPowerLevel();
                             yield return Singleton<TextBox>.Instance.ShowUntilInput("Choose the health." +
@@ -892,7 +892,7 @@ namespace act2arena
                             {
                                 if (i == 0)
                                 {
-                                    healthchoosen = true;
+                                    healthchosen = true;
                                 }
                                 if (i == 1)
                                 {
@@ -1839,8 +1839,8 @@ namespace act2arena
 						TextBox rulesscreen = Singleton<TextBox>.Instance;
 						__instance.currentRule = new DiskCardGame.CompositeRules.CompositeBattleRule();
                         Trigger currenttrigger = CompositeBattleRule.AVAILABLE_TRIGGERS[0];
-                        bool triggerchoosen = false;
-                        while (!triggerchoosen)
+                        bool triggerchosen = false;
+                        while (!triggerchosen)
                         {
 							yield return rulesscreen.ShowUntilInput("Choose the trigger. Current one is: " + currenttrigger,
 							TextBox.Style.Tech, speaker, TextBox.ScreenPosition.Middle, 0f, true, false,
@@ -1849,7 +1849,7 @@ namespace act2arena
 								if (i == 0)
 								{
 									__instance.currentRule.trigger = currenttrigger;
-									triggerchoosen = true;
+									triggerchosen = true;
 								}
 								if (i == 1)
 								{
@@ -1865,8 +1865,8 @@ namespace act2arena
 
 
 						Effect currenteffect = CompositeBattleRule.AVAILABLE_EFFECTS[0];
-						bool effectchoosen = false;
-						while (!effectchoosen)
+						bool effectchosen = false;
+						while (!effectchosen)
 						{
 							yield return rulesscreen.ShowUntilInput("Choose the effect. Current one is: " + currenteffect.Description,
 							TextBox.Style.Tech, speaker, TextBox.ScreenPosition.Middle, 0f, true, false,
@@ -1875,7 +1875,7 @@ namespace act2arena
 								if (i == 0)
 								{
 									__instance.currentRule.effect = currenteffect;
-									effectchoosen = true;
+									effectchosen = true;
 								}
 								if (i == 1)
 								{
@@ -2006,10 +2006,10 @@ namespace act2arena
 					// The floor counter restarts whenever the overworld player is created, so
 					// returning to the overworld after a loss begins again at floor 1.
 					completedfloors = 0;
-					GameObject currenteGrid = GameObject.Find("Map/NavigationGrid/StartingIsland");
+					GameObject currentGrid = GameObject.Find("Map/NavigationGrid/StartingIsland");
 					// The tower's walkable zone is a copy of the starting island's grid zone,
 					// moved next to the tower sprite. Both sit on layer 17.
-					GameObject TowerGrid = UnityEngine.Object.Instantiate(currenteGrid);
+					GameObject TowerGrid = UnityEngine.Object.Instantiate(currentGrid);
 					TowerGrid.name = "TowerGridZone";
 					TowerGrid.layer = 17;
 					TowerGrid.transform.position = new Vector3(1.235f, -0.128f, 0f);
@@ -2093,7 +2093,7 @@ namespace act2arena
                         hand.Add(lastcard);
                         leftovers.Remove(lastcard);
                     }
-                    Log.LogInfo(ReplaceHowZoneEntranceWorksForTheTower.ModeChoosen(null));
+                    Log.LogInfo(ReplaceHowZoneEntranceWorksForTheTower.ModeChosen(null));
                     __result = hand;
                     return false;
                 }
@@ -2108,7 +2108,7 @@ namespace act2arena
 
                 public static bool Prefix(ref ZoneEntrance __instance)
                 {
-                    // The entrance is stored statically so that DoTheThing, which restarts itself
+                    // The entrance is stored statically so that RunTowerFloor, which restarts itself
                     // after each win, can still reach the zone object.
                     ReplaceHowZoneEntranceWorksForTheTower.__instance = __instance;
                     // Only the cloned tower zone is intercepted. All other zone entrances keep the
@@ -2124,7 +2124,7 @@ namespace act2arena
                             // The coroutine runs on the tween engine because that object survives
                             // here, while this patch is static and has no MonoBehaviour of its
                             // own.
-                            tweenEngine.StartCoroutine(DoTheThing());
+                            tweenEngine.StartCoroutine(RunTowerFloor());
                         }
                         return false;
                     }
@@ -2134,23 +2134,23 @@ namespace act2arena
 
                 /// <summary>
                 /// A null argument only reads the mode, and any other value sets it. Passing null
-                /// can never clear it; DoTheThing clears Mode directly.
+                /// can never clear it; RunTowerFloor clears Mode directly.
                 /// </summary>
-                public static string ModeChoosen(string whattoset = null)
+                public static string ModeChosen(string whattoset = null)
                 {
                     if (whattoset != null) Mode = whattoset;
                     return Mode;
                 }
 
-                public static IEnumerator DoTheThing()
+                public static IEnumerator RunTowerFloor()
                 {
                     if (__instance != null)
                     {
                         Mode = null;
                         __instance.gameObject.AddComponent<BoxCollider2D>();
-                        ChooseTowerMode promt = __instance.gameObject.AddComponent<ChooseTowerMode>();
-                        promt.OnPlayerCollision();
-                        yield return new WaitUntil(() => ModeChoosen(null) != null);
+                        ChooseTowerMode prompt = __instance.gameObject.AddComponent<ChooseTowerMode>();
+                        prompt.OnPlayerCollision();
+                        yield return new WaitUntil(() => ModeChosen(null) != null);
                     }
 
                     // "Golly" is boss mode: each floor fights a randomly chosen boss from another
@@ -2178,9 +2178,9 @@ namespace act2arena
                             List<EncounterBlueprintData> allblueprints = Resources.LoadAll<EncounterBlueprintData>("Data").ToList().FindAll(data =>
                                 (data.name.Contains("Pixel") || data.name.Contains("pixel") || data.name.Contains("boss") || data.name.Contains("Boss"))
                                 && !data.name.Contains("P2"));
-                            foreach (EncounterBlueprintData VARIABLE in allblueprints)
+                            foreach (EncounterBlueprintData blueprintData in allblueprints)
                             {
-                                Log.LogInfo(VARIABLE.name);
+                                Log.LogInfo(blueprintData.name);
                             }
                             // Only enum names that contain "Boss" are kept. Several chapter bosses
                             // are then excluded by name, so adding a boss type to the game only
@@ -2200,20 +2200,20 @@ namespace act2arena
                             Log.LogInfo(encounterData.opponentType.ToString() + " is a boss opponent type");
                             encounterData.aiId = "";
                             encounter = encounterData;
-                            List<int> listofsimmilarity = new List<int>();
-                            foreach (EncounterBlueprintData VARIABLE in allblueprints)
+                            List<int> listofsimilarity = new List<int>();
+                            foreach (EncounterBlueprintData blueprintData in allblueprints)
                             {
                                 // The name and the opponent type are both lowercased, so the
                                 // similarity does not depend on case.
-                                int value = StringExtensions.CompareTalmerel(VARIABLE.name.ToLower(), encounterData.opponentType.ToString().ToLower());
-                                Log.LogInfo(VARIABLE?.ToString() + "       " + value);
-                                listofsimmilarity.Add(value);
+                                int value = StringExtensions.CompareTalmerel(blueprintData.name.ToLower(), encounterData.opponentType.ToString().ToLower());
+                                Log.LogInfo(blueprintData?.ToString() + "       " + value);
+                                listofsimilarity.Add(value);
                             }
                             // After the ascending sort, the last element is the highest similarity
                             // score. The Find below picks the first blueprint that reaches that
                             // score.
-                            listofsimmilarity.Sort();
-                            blueprint = allblueprints.Find(data => StringExtensions.CompareTalmerel(data.name.ToLower(), encounterData.opponentType.ToString().ToLower()) == listofsimmilarity[listofsimmilarity.Count - 1]);
+                            listofsimilarity.Sort();
+                            blueprint = allblueprints.Find(data => StringExtensions.CompareTalmerel(data.name.ToLower(), encounterData.opponentType.ToString().ToLower()) == listofsimilarity[listofsimilarity.Count - 1]);
                             // The completed floor count is passed as the difficulty, so blueprints
                             // scale with tower depth.
                             encounterData.opponentTurnPlan = EncounterBuilder.BuildOpponentTurnPlan(blueprint, completedfloors, false);
@@ -2367,7 +2367,7 @@ namespace act2arena
                             if (!playerDefeated)
                             {
                                 Pixelplacement.TweenSystem.TweenEngine tweenEngine = UnityEngine.Object.FindObjectOfType<Pixelplacement.TweenSystem.TweenEngine>();
-                                tweenEngine.StartCoroutine(DoTheThing());
+                                tweenEngine.StartCoroutine(RunTowerFloor());
                             }
                             else
                             {
@@ -2410,9 +2410,9 @@ namespace act2arena
                             // of cards. Within one turn the bound stays constant.
                             for (int j = 0; j < SeededRandom.Range(1, 3, DateTime.UtcNow.Day + completedfloors + 1 + i); j++)
                             {
-                                List<EncounterBlueprintData.CardBlueprint> thisthing = blueprint.turns[i];
-                                thisthing.Add(new EncounterBlueprintData.CardBlueprint());
-                                EncounterBlueprintData.CardBlueprint thisthing2 = thisthing[j];
+                                List<EncounterBlueprintData.CardBlueprint> turn = blueprint.turns[i];
+                                turn.Add(new EncounterBlueprintData.CardBlueprint());
+                                EncounterBlueprintData.CardBlueprint cardBlueprint = turn[j];
                                 // Integer division makes the first five floors use hardness 1 (0/3
                                 // is handled explicitly and 1..5 divide to 0 or 1). From floor 6
                                 // it rises by one every three floors. For example, floor 7 gives
@@ -2432,7 +2432,7 @@ namespace act2arena
                                     .OrderByDescending(info => info.Attack + info.Health + info.abilities.Count + info.specialAbilities.Count).ToList();
                                 // Clamping keeps the index inside the pool, even if the drawn seed
                                 // reaches the pool size.
-                                thisthing2.card = thepool[Mathf.Clamp(seed, 0, thepool.Count - 1)];
+                                cardBlueprint.card = thepool[Mathf.Clamp(seed, 0, thepool.Count - 1)];
                             }
                         }
                         // randomvalue is drawn from 1..3, and only selects the board theme through
@@ -2586,7 +2586,7 @@ namespace act2arena
                             if (!playerDefeated)
                             {
                                 Pixelplacement.TweenSystem.TweenEngine tweenEngine = UnityEngine.Object.FindObjectOfType<Pixelplacement.TweenSystem.TweenEngine>();
-                                tweenEngine.StartCoroutine(DoTheThing());
+                                tweenEngine.StartCoroutine(RunTowerFloor());
                             }
                             else
                             {
@@ -2610,11 +2610,11 @@ namespace act2arena
                     {
                         if (buttonIndex == 0)
                         {
-                            ModeChoosen("Normal");
+                            ModeChosen("Normal");
                         }
                         if (buttonIndex == 1)
                         {
-                            ModeChoosen("Golly");
+                            ModeChosen("Golly");
                         }
                     }
 

@@ -78,8 +78,8 @@ public class TowerTests
             Plugin.keepmoded.Value = keepModdedCards;
             Plugin.completedfloors = 5;
             Entrance.__instance = null;
-            Entrance.ModeChoosen("Normal");
-            Game.Play(Entrance.DoTheThing());
+            Entrance.ModeChosen("Normal");
+            Game.Play(Entrance.RunTowerFloor());
             return Game.Output.ToString().Split('\n').First(l => l.StartsWith("[battle]"));
         }
         finally
