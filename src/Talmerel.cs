@@ -485,7 +485,6 @@ namespace act2arena
                 {
                     if (SaveManager.saveFile.IsPart2)
                     {
-                        TradeCardsForPelts tradeCardsForPelts = __instance;
                         Singleton<ViewManager>.Instance.SwitchToView(View.Default, false, false);
                         yield return Singleton<CardSpawner>.Instance.SpawnCardToHand(CardLoader.GetCardByName("PeltWolf"), 0.25f);
                         yield return new WaitForSeconds(0.75f);
@@ -512,11 +511,10 @@ namespace act2arena
                         // Adding the turn number times 100 gives each trade phase its own seed
                         // within a run. For example, seed 5000 on turn 3 becomes 5300.
                         int randomSeed = SaveManager.SaveFile.GetCurrentRandomSeed() + Singleton<TurnManager>.Instance.TurnNumber * 100;
-                        List<CardInfo> cardInfos = tradeCardsForPelts.GenerateTradeCards(numQueueCards, numOpponentSlotCards, queueCostTier, opponentSlotCostTier, randomSeed);
-                        int num2;
+                        List<CardInfo> cardInfos = __instance.GenerateTradeCards(numQueueCards, numOpponentSlotCards, queueCostTier, opponentSlotCostTier, randomSeed);
 						// Board cards take the first numOpponentSlotCards entries of cardInfos,
 						// and queue cards take the ones after them. num3 below adds that offset.
-						for (int i = 0; i < numOpponentSlotCards; i = num2 + 1)
+						for (int i = 0; i < numOpponentSlotCards; i++)
 						{
 							List<CardSlot> list = Singleton<BoardManager>.Instance.OpponentSlotsCopy.FindAll((CardSlot x) => x.Card == null);
 							if (list.Count > 0)
@@ -529,17 +527,15 @@ namespace act2arena
 									// The card is created by a coroutine started on the trade
 									// behaviour. The WaitUntil below holds until it has actually
 									// appeared in the slot before its cost is revealed.
-									tradeCardsForPelts.StartCoroutine(Singleton<BoardManager>.Instance.CreateCardInSlot(cardInfos[i], slot, 0.1f, false));
+									__instance.StartCoroutine(Singleton<BoardManager>.Instance.CreateCardInSlot(cardInfos[i], slot, 0.1f, false));
 									yield return new WaitUntil(() => slot.Card != null);
 									slot.Card.RenderInfo.hiddenCost = false;
 									slot.Card.RenderCard();
 									yield return new WaitForSeconds(0.1f);
-									slot = null;
 								}
 							}
-							num2 = i;
 						}							
-                        for (int i = 0; i < numQueueCards; i = num2 + 1)
+                        for (int i = 0; i < numQueueCards; i++)
 						{
 							// Only slots that do not already hold a queued card are eligible, so
 							// no slot is queued twice.
@@ -553,9 +549,7 @@ namespace act2arena
 								playableCard2.RenderInfo.hiddenCost = false;
 								playableCard2.RenderCard();
 								yield return new WaitForSeconds(0.1f);
-								slot2 = null;
 							}
-							num2 = i;
 						}
 						yield return new WaitForSeconds(0.15f);
 						if (!string.IsNullOrEmpty(preTradeDialogueId))
@@ -569,17 +563,13 @@ namespace act2arena
 						{
 							while (enumerator3.MoveNext())
 							{
-								TradeCardsForPelts tradeCardsForPelts2 = tradeCardsForPelts;
 								CardSlot slot = enumerator3.Current;
 								if (slot.Card != null)
 								{
-									CardSlot cardSlot2 = slot;
-									cardSlot2.CursorSelectStarted = (Action<MainInputInteractable>)Delegate.Combine(
-										cardSlot2.CursorSelectStarted, new Action<MainInputInteractable>(
-											delegate (MainInputInteractable i)
+									slot.CursorSelectStarted += delegate (MainInputInteractable i)
 											{
-													tradeCardsForPelts2.OnTradableSelected(slot, slot.Card);
-											}));
+													__instance.OnTradableSelected(slot, slot.Card);
+											};
 									slot.HighlightCursorType = CursorType.Use;
 								}
 							}
@@ -588,18 +578,14 @@ namespace act2arena
 						{
 							while (enumerator2.MoveNext())
 							{
-								TradeCardsForPelts tradeCardsForPelts2 = tradeCardsForPelts;
 								PlayableCard card = enumerator2.Current;
 								// Queue cards are reached through the queue slot at the same index
 								// as their board slot. The two lists must stay index-aligned.
 								HighlightedInteractable slot = Singleton<BoardManager>.Instance.OpponentQueueSlots[Singleton<BoardManager>.Instance.OpponentSlotsCopy.IndexOf(card.QueuedSlot)];
-								HighlightedInteractable highlightedInteractable = slot;
-								highlightedInteractable.CursorSelectStarted = (Action<MainInputInteractable>)Delegate.Combine(
-									highlightedInteractable.CursorSelectStarted, new Action<MainInputInteractable>(
-										delegate (MainInputInteractable i)
+								slot.CursorSelectStarted += delegate (MainInputInteractable i)
 										{
-											tradeCardsForPelts2.OnTradableSelected(slot, ((Component)slot).gameObject.GetComponent<CardSlot>().Card);
-										}));
+											__instance.OnTradableSelected(slot, slot.gameObject.GetComponent<CardSlot>().Card);
+										};
                                 slot.HighlightCursorType = CursorType.Use;
 							}
 						}
@@ -611,7 +597,7 @@ namespace act2arena
 						// ends it.
 						yield return new WaitWhile(delegate
 						{
-							if (tradeCardsForPelts.PeltInHand())
+							if (__instance.PeltInHand())
 							{
                                     return Singleton<BoardManager>.Instance.OpponentSlotsCopy.Exists((CardSlot x) => x.Card != null) || Singleton<TurnManager>.Instance.Opponent.Queue.Count > 0;
 							}
