@@ -497,14 +497,10 @@ namespace act2arena
                                 cardSlot.Card.RenderCard();
                             }
                         }
-                        using (List<PlayableCard>.Enumerator enumerator2 = Singleton<TurnManager>.Instance.Opponent.Queue.GetEnumerator())
+                        foreach (PlayableCard playableCard in Singleton<TurnManager>.Instance.Opponent.Queue)
                         {
-                            while (enumerator2.MoveNext())
-                            {
-                                PlayableCard playableCard = enumerator2.Current;
-                                playableCard.RenderInfo.hiddenCost = false;
-                                playableCard.RenderCard();
-                            }
+                            playableCard.RenderInfo.hiddenCost = false;
+                            playableCard.RenderCard();
                         }
                         Singleton<PlayerHand>.Instance.PlayingLocked = true;
                         yield return new WaitForSeconds(0.25f);
@@ -559,35 +555,27 @@ namespace act2arena
 								null, TextBox.ScreenPosition.Middle, true);
 						}
 						yield return new WaitForSeconds(0.05f);
-						using (List<CardSlot>.Enumerator enumerator3 = Singleton<BoardManager>.Instance.OpponentSlotsCopy.GetEnumerator())
+						foreach (CardSlot slot in Singleton<BoardManager>.Instance.OpponentSlotsCopy)
 						{
-							while (enumerator3.MoveNext())
+							if (slot.Card != null)
 							{
-								CardSlot slot = enumerator3.Current;
-								if (slot.Card != null)
-								{
-									slot.CursorSelectStarted += delegate (MainInputInteractable i)
-											{
-													__instance.OnTradableSelected(slot, slot.Card);
-											};
-									slot.HighlightCursorType = CursorType.Use;
-								}
-							}
-						}
-						using (List<PlayableCard>.Enumerator enumerator2 = Singleton<TurnManager>.Instance.Opponent.Queue.GetEnumerator())
-						{
-							while (enumerator2.MoveNext())
-							{
-								PlayableCard card = enumerator2.Current;
-								// Queue cards are reached through the queue slot at the same index
-								// as their board slot. The two lists must stay index-aligned.
-								HighlightedInteractable slot = Singleton<BoardManager>.Instance.OpponentQueueSlots[Singleton<BoardManager>.Instance.OpponentSlotsCopy.IndexOf(card.QueuedSlot)];
 								slot.CursorSelectStarted += delegate (MainInputInteractable i)
 										{
-											__instance.OnTradableSelected(slot, slot.gameObject.GetComponent<CardSlot>().Card);
+												__instance.OnTradableSelected(slot, slot.Card);
 										};
-                                slot.HighlightCursorType = CursorType.Use;
+								slot.HighlightCursorType = CursorType.Use;
 							}
+						}
+						foreach (PlayableCard card in Singleton<TurnManager>.Instance.Opponent.Queue)
+						{
+							// Queue cards are reached through the queue slot at the same index
+							// as their board slot. The two lists must stay index-aligned.
+							HighlightedInteractable slot = Singleton<BoardManager>.Instance.OpponentQueueSlots[Singleton<BoardManager>.Instance.OpponentSlotsCopy.IndexOf(card.QueuedSlot)];
+							slot.CursorSelectStarted += delegate (MainInputInteractable i)
+									{
+										__instance.OnTradableSelected(slot, slot.gameObject.GetComponent<CardSlot>().Card);
+									};
+                            slot.HighlightCursorType = CursorType.Use;
 						}
 						yield return Singleton<TextBox>.Instance.ShowUntilInput("Trade for what you can, but know this: the rest will stay and fight for me.", TextBox.Style.Nature,
 							Singleton<InBattleDialogueSpeakers>.Instance.GetSpeaker(DialogueSpeaker.Character.Playful), TextBox.ScreenPosition.Middle, 0f, true);
@@ -605,23 +593,15 @@ namespace act2arena
 						});
 						// The handlers added for trading are cleared afterwards, so clicking
 						// opponent slots later does not trigger a trade.
-						using (List<CardSlot>.Enumerator enumerator3 = Singleton<BoardManager>.Instance.OpponentSlotsCopy.GetEnumerator())
+						foreach (CardSlot cardSlot in Singleton<BoardManager>.Instance.OpponentSlotsCopy)
 						{
-							while (enumerator3.MoveNext())
-							{
-								CardSlot cardSlot = enumerator3.Current;
-								cardSlot.ClearDelegates();
-								cardSlot.HighlightCursorType = CursorType.Default;
-							}
+							cardSlot.ClearDelegates();
+							cardSlot.HighlightCursorType = CursorType.Default;
 						}
-						using (List<HighlightedInteractable>.Enumerator enumerator4 = Singleton<BoardManager>.Instance.OpponentQueueSlots.GetEnumerator())
+						foreach (HighlightedInteractable highlightedInteractable2 in Singleton<BoardManager>.Instance.OpponentQueueSlots)
 						{
-							while (enumerator4.MoveNext())
-							{
-								HighlightedInteractable highlightedInteractable2 = enumerator4.Current;
-								highlightedInteractable2.ClearDelegates();
-								highlightedInteractable2.HighlightCursorType = CursorType.Default;
-							}
+							highlightedInteractable2.ClearDelegates();
+							highlightedInteractable2.HighlightCursorType = CursorType.Default;
 						}
 						yield return new WaitForSeconds(0.75f);
 						if (!string.IsNullOrEmpty(postTradeDialogueId))
@@ -635,31 +615,23 @@ namespace act2arena
 						yield return new WaitForSeconds(0.5f);
 						// Costs are hidden again after the trade, matching how the opponent's
 						// cards are normally shown.
-						using (List<CardSlot>.Enumerator enumerator3 = Singleton<BoardManager>.Instance.OpponentSlotsCopy.GetEnumerator())
+						foreach (CardSlot cardSlot in Singleton<BoardManager>.Instance.OpponentSlotsCopy)
 						{
-							while (enumerator3.MoveNext())
+							if (cardSlot.Card != null)
 							{
-								CardSlot cardSlot = enumerator3.Current;
-								if (cardSlot.Card != null)
-								{
-									cardSlot.Card.RenderInfo.hiddenCost = true;
-									cardSlot.Card.RenderCard();
-								}
+								cardSlot.Card.RenderInfo.hiddenCost = true;
+								cardSlot.Card.RenderCard();
 							}
 						}
-						using (List<PlayableCard>.Enumerator enumerator2 = Singleton<TurnManager>.Instance.Opponent.Queue.GetEnumerator())
+						foreach (PlayableCard playableCard3 in Singleton<TurnManager>.Instance.Opponent.Queue)
 						{
-							while (enumerator2.MoveNext())
+							if (playableCard3 != null)
 							{
-								PlayableCard playableCard3 = enumerator2.Current;
-								if (playableCard3 != null)
-								{
-									playableCard3.RenderInfo.hiddenCost = true;
-									playableCard3.RenderCard();
-								}
+								playableCard3.RenderInfo.hiddenCost = true;
+								playableCard3.RenderCard();
 							}
-							yield break;
 						}
+						yield break;
 
 					}
                     yield return enumerator;
@@ -1194,14 +1166,11 @@ namespace act2arena
 						// Occupied player slots are counted first, because the gold strike only
 						// runs when there is at least one card to hit.
 						int num = 0;
-						using (List<CardSlot>.Enumerator enumerator2 = Singleton<BoardManager>.Instance.PlayerSlotsCopy.GetEnumerator())
+						foreach (CardSlot cardSlot in Singleton<BoardManager>.Instance.PlayerSlotsCopy)
 						{
-							while (enumerator2.MoveNext())
+							if (cardSlot.Card != null)
 							{
-								if (enumerator2.Current.Card != null)
-								{
-									num++;
-								}
+								num++;
 							}
 						}
 						if (num > 0)
@@ -1209,18 +1178,14 @@ namespace act2arena
 							yield return Singleton<TextBox>.Instance.ShowUntilInput("THAR'S GOLD IN THEM CARDS!",
 								TextBox.Style.Nature, Singleton<InBattleDialogueSpeakers>.Instance.GetSpeaker(DialogueSpeaker.Character.Leif),
 								TextBox.ScreenPosition.Middle, 0f, true);
-							using (List<CardSlot>.Enumerator enumerator2 = Singleton<BoardManager>.Instance.PlayerSlotsCopy.GetEnumerator())
+							foreach (CardSlot cardSlot in Singleton<BoardManager>.Instance.PlayerSlotsCopy)
 							{
-								while (enumerator2.MoveNext())
+								if (cardSlot.Card != null)
 								{
-									CardSlot cardSlot = enumerator2.Current;
-									if (cardSlot.Card != null)
-									{
-										yield return __instance.pickAxeSlam.StrikeCardSlot(cardSlot);
-										// The view is locked again after each strike, because a
-										// strike can unlock it.
-										Singleton<ViewManager>.Instance.Controller.LockState = ViewLockState.Locked;
-									}
+									yield return __instance.pickAxeSlam.StrikeCardSlot(cardSlot);
+									// The view is locked again after each strike, because a
+									// strike can unlock it.
+									Singleton<ViewManager>.Instance.Controller.LockState = ViewLockState.Locked;
 								}
 							}
 							yield return new WaitForSeconds(0.1f);
@@ -1395,17 +1360,14 @@ namespace act2arena
 							Singleton<InBattleDialogueSpeakers>.Instance.GetSpeaker(DialogueSpeaker.Character.Fingers)
 							, null, TextBox.ScreenPosition.Middle, true);
 						yield return new WaitForSeconds(0.1f);
-						using (List<CardSlot>.Enumerator enumerator2 = Singleton<BoardManager>.Instance.PlayerSlotsCopy.GetEnumerator())
+						foreach (CardSlot cardSlot in Singleton<BoardManager>.Instance.PlayerSlotsCopy)
 						{
-							while (enumerator2.MoveNext())
+							if (cardSlot.Card != null)
 							{
-								if (enumerator2.Current.Card != null)
-								{
-									// Each occupied player slot gets a hologram tree opposite it
-									// before the phase-two blueprint is loaded.
-									yield return Singleton<BoardManager>.Instance.CreateCardInSlot(
-										CardLoader.GetCardByName("Tree_Hologram"), enumerator2.Current.opposingSlot, 0.1f, true);
-								}
+								// Each occupied player slot gets a hologram tree opposite it
+								// before the phase-two blueprint is loaded.
+								yield return Singleton<BoardManager>.Instance.CreateCardInSlot(
+									CardLoader.GetCardByName("Tree_Hologram"), cardSlot.opposingSlot, 0.1f, true);
 							}
 						}
 						yield return __instance.ReplaceBlueprint("PhotographerBossP2");
