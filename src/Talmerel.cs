@@ -509,7 +509,7 @@ namespace act2arena
                         int randomSeed = SaveManager.SaveFile.GetCurrentRandomSeed() + Singleton<TurnManager>.Instance.TurnNumber * 100;
                         List<CardInfo> cardInfos = __instance.GenerateTradeCards(numQueueCards, numOpponentSlotCards, queueCostTier, opponentSlotCostTier, randomSeed);
 						// Board cards take the first numOpponentSlotCards entries of cardInfos,
-						// and queue cards take the ones after them. num3 below adds that offset.
+						// and queue cards take the ones after them. queueIndex below adds that offset.
 						for (int i = 0; i < numOpponentSlotCards; i++)
 						{
 							List<CardSlot> list = Singleton<BoardManager>.Instance.OpponentSlotsCopy.FindAll((CardSlot x) => x.Card == null);
@@ -536,14 +536,14 @@ namespace act2arena
 							// Only slots that do not already hold a queued card are eligible, so
 							// no slot is queued twice.
 							List<CardSlot> list2 = Singleton<BoardManager>.Instance.OpponentSlotsCopy.FindAll((CardSlot x) => !Singleton<TurnManager>.Instance.Opponent.QueuedSlots.Contains(x));
-							int num3 = i + numOpponentSlotCards;
-							if (list2.Count > 0 && num3 < cardInfos.Count)
+							int queueIndex = i + numOpponentSlotCards;
+							if (list2.Count > 0 && queueIndex < cardInfos.Count)
 							{
 								CardSlot slot2 = list2[SeededRandom.Range(0, list2.Count, randomSeed++)];
-								yield return Singleton<TurnManager>.Instance.Opponent.QueueCard(cardInfos[num3], slot2, true, false, true);
-								PlayableCard playableCard2 = Singleton<TurnManager>.Instance.Opponent.Queue.Find((PlayableCard x) => x.QueuedSlot == slot2);
-								playableCard2.RenderInfo.hiddenCost = false;
-								playableCard2.RenderCard();
+								yield return Singleton<TurnManager>.Instance.Opponent.QueueCard(cardInfos[queueIndex], slot2, true, false, true);
+								PlayableCard queuedCard = Singleton<TurnManager>.Instance.Opponent.Queue.Find((PlayableCard x) => x.QueuedSlot == slot2);
+								queuedCard.RenderInfo.hiddenCost = false;
+								queuedCard.RenderCard();
 								yield return new WaitForSeconds(0.1f);
 							}
 						}
@@ -598,10 +598,10 @@ namespace act2arena
 							cardSlot.ClearDelegates();
 							cardSlot.HighlightCursorType = CursorType.Default;
 						}
-						foreach (HighlightedInteractable highlightedInteractable2 in Singleton<BoardManager>.Instance.OpponentQueueSlots)
+						foreach (HighlightedInteractable queueSlot in Singleton<BoardManager>.Instance.OpponentQueueSlots)
 						{
-							highlightedInteractable2.ClearDelegates();
-							highlightedInteractable2.HighlightCursorType = CursorType.Default;
+							queueSlot.ClearDelegates();
+							queueSlot.HighlightCursorType = CursorType.Default;
 						}
 						yield return new WaitForSeconds(0.75f);
 						if (!string.IsNullOrEmpty(postTradeDialogueId))
@@ -623,12 +623,12 @@ namespace act2arena
 								cardSlot.Card.RenderCard();
 							}
 						}
-						foreach (PlayableCard playableCard3 in Singleton<TurnManager>.Instance.Opponent.Queue)
+						foreach (PlayableCard queuedCard in Singleton<TurnManager>.Instance.Opponent.Queue)
 						{
-							if (playableCard3 != null)
+							if (queuedCard != null)
 							{
-								playableCard3.RenderInfo.hiddenCost = true;
-								playableCard3.RenderCard();
+								queuedCard.RenderInfo.hiddenCost = true;
+								queuedCard.RenderCard();
 							}
 						}
 						yield break;
@@ -1022,7 +1022,7 @@ namespace act2arena
 								// The friend card's stat budget grows with the turn and stops
 								// growing at turn 5. For example, turn 1 gives min(6, 2) * 2.5 =
 								// 5, and turn 5 or later gives 15.
-								int statPoints = Mathf.RoundToInt((float)Mathf.Min(6, Singleton<TurnManager>.Instance.TurnNumber + 1) * 2.5f);
+								int statPoints = Mathf.RoundToInt(Mathf.Min(6, Singleton<TurnManager>.Instance.TurnNumber + 1) * 2.5f);
 								CardSlot slot = slotsToQueue[UnityEngine.Random.Range(0, slotsToQueue.Count)];
 								CardInfo cardInfo = FriendCardCreator.NextFriendToCard(statPoints);
 								if (cardInfo != null)
@@ -1039,8 +1039,7 @@ namespace act2arena
 								slot = null;
 
 							}
-							int num = i;
-							i = num + 1;
+							i++;
 						}
 						if (changedBoard)
 						{
@@ -1165,15 +1164,15 @@ namespace act2arena
 
 						// Occupied player slots are counted first, because the gold strike only
 						// runs when there is at least one card to hit.
-						int num = 0;
+						int occupiedSlots = 0;
 						foreach (CardSlot cardSlot in Singleton<BoardManager>.Instance.PlayerSlotsCopy)
 						{
 							if (cardSlot.Card != null)
 							{
-								num++;
+								occupiedSlots++;
 							}
 						}
-						if (num > 0)
+						if (occupiedSlots > 0)
 						{
 							yield return Singleton<TextBox>.Instance.ShowUntilInput("THAR'S GOLD IN THEM CARDS!",
 								TextBox.Style.Nature, Singleton<InBattleDialogueSpeakers>.Instance.GetSpeaker(DialogueSpeaker.Character.Leif),
@@ -1526,7 +1525,6 @@ namespace act2arena
 						__instance.AimingHook = true;
 						yield return new WaitForSeconds(0.15f);
 						__instance.SetHookTargetSlot(slot);
-						Vector3 offset = new Vector3(-1.5f + (float)slot.Index * 1.35f, 0f, 0f);
 						yield return new WaitForSeconds(0.35f);
 						yield break;
                     }
@@ -1730,24 +1728,19 @@ namespace act2arena
 						{
 							int i = 1;
 							Plugin.Log.LogInfo(i);
-							int num2;
-						num2 = i;
-						i = num2 + 1;
+							i++;
 						// Each boss phase step is logged with an increasing counter, so a stalled
 						// step shows up in the log.
 						yield return (Singleton<TurnManager>.Instance.SpecialSequencer as CanvasBattleSequencer).CreatePhase2Rule();
 							Plugin.Log.LogInfo(i);
-							num2 = i;
-							i = num2 + 1;
+							i++;
 							yield return new WaitForSeconds(0.15f);
 							yield return __instance.ClearBoard();
 							Plugin.Log.LogInfo(i);
-							num2 = i;
-							i = num2 + 1;
+							i++;
 							yield return __instance.ClearQueue();
 							Plugin.Log.LogInfo(i);
-							num2 = i;
-							i = num2 + 1;
+							i++;
 							// Each occupied player slot gets a broken bot opposite it before the
 							// phase-two blueprint is loaded.
 							foreach (CardSlot cardSlot in Singleton<BoardManager>.Instance.PlayerSlotsCopy)
@@ -1758,8 +1751,7 @@ namespace act2arena
 								}
 							}
 							Plugin.Log.LogInfo(i);
-							num2 = i;
-							i = num2 + 1;
+							i++;
 							yield return __instance.ReplaceBlueprint("CanvasBossPX");
 							yield return new WaitForSeconds(1f);
 							
@@ -1910,7 +1902,7 @@ namespace act2arena
 					{
 						if (SaveManager.saveFile.IsPart2)
 						{
-							for (int i = 0; i < __instance.rules.Count; i =i+1)
+							for (int i = 0; i < __instance.rules.Count; i++)
 							{
 								if (!__instance.triggeringDisabled)
 								{
@@ -2791,23 +2783,11 @@ public class AlternateUIButton : AlternateInputInteractable
 			}
 			if (down)
 			{
-				Action<AlternateUIButton> onButtonDown = this.OnButtonDown;
-				if (onButtonDown == null)
-				{
-					return;
-				}
-				onButtonDown(this);
-				return;
+				this.OnButtonDown?.Invoke(this);
 			}
 			else
 			{
-				Action<AlternateUIButton> onButtonUp = this.OnButtonUp;
-				if (onButtonUp == null)
-				{
-					return;
-				}
-				onButtonUp(this);
-				return;
+				this.OnButtonUp?.Invoke(this);
 			}
 		}
 		private void SetPixelBorderShown(bool shown)
